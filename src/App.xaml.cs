@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace MediaForge
+{
+    public partial class App : Application
+    {
+    }
+}
