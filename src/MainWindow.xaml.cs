@@ -268,6 +268,8 @@ namespace MediaForge
             else if (selectedAction.Contains("Convert to AAC")) await FFmpegEngine.ConvertToAACAsync(currentFilePath, progressHandler);
             else if (selectedAction.Contains("Extract Audio to MP3")) await FFmpegEngine.ExtractAudioToMP3Async(currentFilePath, progressHandler);
             else if (selectedAction.Contains("Extract Audio to WAV")) await FFmpegEngine.ExtractAudioToWAVAsync(currentFilePath, progressHandler);
+            else if (selectedAction.Contains("Convert to MP3")) await FFmpegEngine.ExtractAudioToMP3Async(currentFilePath, progressHandler);
+            else if (selectedAction.Contains("Convert to WAV")) await FFmpegEngine.ExtractAudioToWAVAsync(currentFilePath, progressHandler);
             else if (selectedAction.Contains("Strip Audio")) await FFmpegEngine.StripAudioAsync(currentFilePath, progressHandler);
             else if (selectedAction.Contains("Remove Subtitles")) await FFmpegEngine.RemoveSubtitlesAsync(currentFilePath, progressHandler);
             else if (selectedAction.Contains("Auto-Embed matching .SRT file")) await FFmpegEngine.EmbedSubtitleAsync(currentFilePath, Path.ChangeExtension(currentFilePath, ".srt"), progressHandler);
@@ -341,10 +343,9 @@ namespace MediaForge
 
             if (action.Contains("Strip Audio")) suffix = "_silent";
             if (action.Contains("HEVC")) suffix = "_hevc";
-            if (action.Contains("nosubs")) suffix = "_nosubs";
+            if (action.Contains("Remove Subtitles")) suffix = "_nosubs";
             // Later checks overwrite earlier ones, so with several keywords present the last match
-            // sets the suffix. No label built in ProcessFiles contains "nosubs", so "Remove
-            // Subtitles" gets no suffix.
+            // sets the suffix.
             if (action.Contains("SRT")) suffix = "_subbed";
 
             string predictedPath = Path.Combine(dir, origName + suffix + targetExt);
