@@ -280,6 +280,7 @@ namespace MediaForge
             else if (selectedAction.Contains("Convert to EPUB")) await PandocEngine.ConvertDocumentAsync(currentFilePath, ".epub", progressHandler);
             else if (selectedAction.Contains("Convert to Markdown")) await PandocEngine.ConvertDocumentAsync(currentFilePath, ".md", progressHandler);
             else if (selectedAction.Contains("Convert Document to PDF")) await PandocEngine.ConvertDocumentAsync(currentFilePath, ".pdf", progressHandler);
+            else if (selectedAction.Contains("Convert to Plain Text")) await PandocEngine.ConvertDocumentAsync(currentFilePath, ".txt", progressHandler);
 
             // IMAGEMAGICK SERVICE CALLS
             else if (selectedAction.Contains("Convert to JPG")) ImageEngine.ConvertImage(currentFilePath, ".jpg");
@@ -340,6 +341,7 @@ namespace MediaForge
             else if (action.Contains("EPUB")) targetExt = ".epub";
             else if (action.Contains("Markdown")) targetExt = ".md";
             else if (action.Contains("PDF")) targetExt = ".pdf";
+            else if (action.Contains("Plain Text")) targetExt = ".txt";
 
             if (action.Contains("Strip Audio")) suffix = "_silent";
             if (action.Contains("HEVC")) suffix = "_hevc";
