@@ -289,6 +289,8 @@ namespace MediaForge
             else if (selectedAction.Contains("Convert to ICO")) ImageEngine.ConvertImage(currentFilePath, ".ico");
             else if (selectedAction.Contains("Convert to BMP")) ImageEngine.ConvertImage(currentFilePath, ".bmp");
             else if (selectedAction.Contains("Convert to TIFF")) ImageEngine.ConvertImage(currentFilePath, ".tiff");
+            else if (selectedAction.Contains("Convert HEIC to JPG")) ImageEngine.ConvertImage(currentFilePath, ".jpg");
+            else if (selectedAction.Contains("Package into PDF")) ImageEngine.ConvertImage(currentFilePath, ".pdf");
 
             else MessageBox.Show($"The engine for '{selectedAction}' has not been attached yet.", "Under Construction");
 
