@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -92,7 +93,7 @@ namespace MediaForge
                     {
                         // The first Duration is the main input's; a second input (the .srt) follows it.
                         Match match = DurationPattern.Match(line);
-                        if (match.Success && total == TimeSpan.Zero) total = TimeSpan.Parse(match.Groups[1].Value);
+                        if (match.Success && total == TimeSpan.Zero) total = TimeSpan.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture);
                         if (line.Contains("[error]") || line.Contains("[fatal]"))
                             errors.AppendLine(line.Replace("[error] ", "").Replace("[fatal] ", ""));
                     });
