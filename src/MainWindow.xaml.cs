@@ -238,20 +238,20 @@ namespace MediaForge
                 return;
             }
 
-            // Only the dropdown is disabled during a run; the Execute button stays enabled, so a
-            // second run can start while one is still in progress.
+            // The dropdown and the Execute button are disabled during a run, so a second run cannot
+            // start while one is still in progress.
             ActionDropdown.IsEnabled = false;
+            ExecuteBtn.IsEnabled = false;
             ProgressPanel.Visibility = Visibility.Visible;
             ConversionProgressBar.Value = 0;
             ProgressText.Text = "Starting Engine...";
 
             // Engines may call back from a worker thread, so UI updates are marshalled through the
-            // dispatcher. The time values are formatted as minutes and seconds only, so hours do
-            // not show, e.g. 1:05:30 displays as "05:30".
+            // dispatcher.
             Action<double, TimeSpan, TimeSpan> progressHandler = (percent, current, total) => {
                 Dispatcher.Invoke(() => {
                     ConversionProgressBar.Value = percent;
-                    ProgressText.Text = $"Processing: {percent:F1}% ({current:mm\\:ss} / {total:mm\\:ss})";
+                    ProgressText.Text = $"Processing: {percent:F1}% ({current:h\\:mm\\:ss} / {total:h\\:mm\\:ss})";
                 });
             };
 
@@ -301,6 +301,7 @@ namespace MediaForge
             
             PreviewBtn.IsEnabled = true;
             ActionDropdown.IsEnabled = true;
+            ExecuteBtn.IsEnabled = true;
             ProgressText.Text = "Task Completed!";
             // The completion message stays visible for two seconds before the progress panel is
             // hidden.

@@ -63,8 +63,7 @@ namespace MediaForge
             if (VideoPlayer.NaturalDuration.HasTimeSpan)
             {
                 TimeSlider.Value = VideoPlayer.Position.TotalSeconds;
-                // The "mm" format wraps past an hour, so 1:02:05 shows as 02:05.
-                CurrentTimeText.Text = VideoPlayer.Position.ToString(@"mm\:ss");
+                CurrentTimeText.Text = VideoPlayer.Position.ToString(@"h\:mm\:ss");
             }
         }
 
@@ -73,7 +72,7 @@ namespace MediaForge
             if (VideoPlayer.NaturalDuration.HasTimeSpan)
             {
                 TimeSlider.Maximum = VideoPlayer.NaturalDuration.TimeSpan.TotalSeconds;
-                TotalTimeText.Text = VideoPlayer.NaturalDuration.TimeSpan.ToString(@"mm\:ss");
+                TotalTimeText.Text = VideoPlayer.NaturalDuration.TimeSpan.ToString(@"h\:mm\:ss");
             }
         }
 
@@ -112,7 +111,7 @@ namespace MediaForge
             // Updates the time text live while dragging
             if (isDraggingSlider)
             {
-                CurrentTimeText.Text = TimeSpan.FromSeconds(TimeSlider.Value).ToString(@"mm\:ss");
+                CurrentTimeText.Text = TimeSpan.FromSeconds(TimeSlider.Value).ToString(@"h\:mm\:ss");
             }
         }
 
@@ -142,7 +141,7 @@ namespace MediaForge
             VideoPlayer.Position = newPos;
             // Moved at once rather than waiting up to 200 ms for the next tick.
             TimeSlider.Value = newPos.TotalSeconds; // Update slider immediately
-            CurrentTimeText.Text = newPos.ToString(@"mm\:ss");
+            CurrentTimeText.Text = newPos.ToString(@"h\:mm\:ss");
         }
 
         private void FastForward_Click(object sender, RoutedEventArgs e) 
@@ -155,7 +154,7 @@ namespace MediaForge
                 
             VideoPlayer.Position = newPos;
             TimeSlider.Value = newPos.TotalSeconds; // Update slider immediately
-            CurrentTimeText.Text = newPos.ToString(@"mm\:ss");
+            CurrentTimeText.Text = newPos.ToString(@"h\:mm\:ss");
         }
 
         private void ZoomSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
