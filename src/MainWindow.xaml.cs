@@ -311,10 +311,8 @@ namespace MediaForge
 
         private string GetPredictedOutputPath(string inputPath, string action)
         {
-            string dir = Path.GetDirectoryName(inputPath) ?? string.Empty;
-            string origName = Path.GetFileNameWithoutExtension(inputPath) ?? "Converted";
             // If no branch matches, the input extension is kept, so the prediction can equal the
-            // input path and gets the "_converted" suffix below.
+            // input path and gets the "_converted" suffix from OutputPath.For below.
             string targetExt = Path.GetExtension(inputPath).ToLower();
             string suffix = "";
 
@@ -353,14 +351,8 @@ namespace MediaForge
             // sets the suffix.
             if (action.Contains("SRT")) suffix = "_subbed";
 
-            string predictedPath = Path.Combine(dir, origName + suffix + targetExt);
-            // Guards against predicting the input file itself, e.g. "clip.mp4" with "Convert to
-            // MP4" gives "clip_converted.mp4" rather than "clip.mp4". The comparison ignores case,
-            // as Windows paths do.
-            if (inputPath.Equals(predictedPath, StringComparison.OrdinalIgnoreCase))
-                predictedPath = Path.Combine(dir, origName + suffix + "_converted" + targetExt);
-
-            return predictedPath;
+            // The same rule the engines write by, so Preview opens the file they wrote.
+            return OutputPath.For(inputPath, suffix, targetExt);
         }
 
         private void PreviewButton_Click(object sender, RoutedEventArgs e)
