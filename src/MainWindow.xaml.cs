@@ -171,7 +171,7 @@ namespace MediaForge
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
 
@@ -376,7 +376,7 @@ namespace MediaForge
             {
                 try
                 {
-                    Process.Start(new System.Diagnostics.ProcessStartInfo("explorer.exe", $"\"{lastConvertedFilePath}\"") { UseShellExecute = true });
+                    Process.Start(new ProcessStartInfo("explorer.exe", $"\"{lastConvertedFilePath}\"") { UseShellExecute = true });
                 }
                 catch (Exception ex)
                 {

@@ -76,13 +76,13 @@ namespace MediaForge
             }
         }
 
-        private void TimeSlider_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void TimeSlider_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             isDraggingSlider = true;
             timer.Stop(); // Stop timer while scrubbing
         }
 
-        private void TimeSlider_PreviewMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void TimeSlider_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // The seek happens on release, not on every value change, so the player only jumps
             // once per click.
